@@ -1,0 +1,90 @@
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+
+namespace VallaLia.Helpers
+{
+    public static class BackupHelper
+    {
+        private static void AddFilesFromDirectoryToDictionary(Dictionary<string, string> filesDictionary, string pathToDirectory)
+        {
+            var d = new DirectoryInfo(pathToDirectory);
+            var files = d.GetFiles("*.*", SearchOption.AllDirectories);
+
+            foreach (var fileInfo in files)
+                filesDictionary.Add(fileInfo.FullName.Replace(d.Parent.FullName + "\\", "").ToLower(), fileInfo.FullName);       
+        }
+
+        public static void ProcessBackup(bool fullBackup)
+        {
+            if (!Directory.Exists(VallaLiaHelper.GetBackupDir()))
+                Directory.CreateDirectory(VallaLiaHelper.GetBackupDir());
+
+            fullBackup = false; // Our profile is clientside... howerver Keeping this in case we want to change that and recored server side.
+            if (!fullBackup)
+            {
+
+                var t = VallaLiaHelper.GetBackupDir() + "\\" + System.Guid.NewGuid().ToString().Substring(0, 8);
+                if (!Directory.Exists(t))
+                    Directory.CreateDirectory(t);
+
+                CopyAll(ClassicUOHelper.GetInstallDir() + "\\Data", t + "\\ClassicUO\\Data");
+                CopyAll(VallaLiaHelper.GetInstallDir() + "\\Desktop", t + "\\Desktop");
+                CopyAll(VallaLiaHelper.GetInstallDir() + "\\Razor\\CUO\\Macros", t + "\\Razor\\CUO\\Macros");
+                CopyAll(VallaLiaHelper.GetInstallDir() + "\\Razor\\CUO\\Profiles", t + "\\Razor\\CUO\\Profiles");
+                CopyAll(VallaLiaHelper.GetInstallDir() + "\\Razor\\CUO\\Scripts", t + "\\Razor\\CUO\\Scripts");
+
+                CopyAll(VallaLiaHelper.GetInstallDir() + "\\Razor\\CUO\\Macros", t + "\\Razor\\OSI\\Macros");
+                CopyAll(VallaLiaHelper.GetInstallDir() + "\\Razor\\CUO\\Profiles", t + "\\Razor\\OSI\\Profiles");
+            }
+        }
+
+
+        public static void ProcessRestore(string folder)
+        {
+        }
+
+
+        public static IOrderedEnumerable<DirectoryInfo> GetBackupList()
+        {
+            if (!Directory.Exists(VallaLiaHelper.GetBackupDir()) && Directory.Exists(VallaLiaHelper.GetInstallDir()))
+                Directory.CreateDirectory(VallaLiaHelper.GetBackupDir());
+
+            var folderList = new DirectoryInfo(VallaLiaHelper.GetBackupDir()).GetDirectories().OrderByDescending(d => d.LastWriteTimeUtc);
+            return folderList;
+        }
+
+        private static void CopyAll(string source, string destination)
+        {
+            try
+            {
+                CreateAllDirectories(source, destination);
+                CopyAllFiles(source, destination);
+            }
+            catch (System.Exception ex)
+            {
+                LogHelper.LogError("Source: " + source + " - Destination: " + destination);
+                LogHelper.LogError(ex);
+            }
+        }
+
+        private static void CreateAllDirectories(string source, string destination)
+        {
+            // Now Create all of the directories
+            foreach (var dirPath in Directory.GetDirectories(source, "*", SearchOption.AllDirectories))
+            {
+                Directory.CreateDirectory(dirPath.Replace(source, destination));
+            }
+        }
+
+        private static void CopyAllFiles(string source, string destination)
+        {
+            // Copy all the files & Replaces any files with the same name
+            foreach (string newPath in Directory.GetFiles(source, "*.*", SearchOption.AllDirectories))
+            {
+                File.Copy(newPath, newPath.Replace(source, destination), true);
+            }
+        }
+    }
+}
