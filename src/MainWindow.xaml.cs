@@ -25,6 +25,7 @@ public partial class MainWindow : MetroWindow
         // ContinuousMusic. Setting it false raises nothing, because an unchecked box doesn't
         // change.
         DataContext = new MainViewModel(DialogCoordinator.Instance);
+        LauncherStatusText.TextChanged += (s, e) => ScrollToEnd();
 
         try
         {
@@ -130,6 +131,11 @@ public partial class MainWindow : MetroWindow
     private void ContinuousMusic_Unchecked(object sender, RoutedEventArgs e)
     {
         VallaLiaHelper.UpdateContinuousMusic(false);
+    }
+
+    private void About_Click(object sender, RoutedEventArgs e)
+    {
+        new AboutWindow { Owner = this }.ShowDialog();
     }
 
     private void ReleaseNotes_Click(object sender, RoutedEventArgs e)

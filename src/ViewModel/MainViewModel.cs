@@ -796,6 +796,7 @@ namespace VallaLia.ViewModel
 
         private void DoReleaseNotes()
         {
+            ReleaseNotesVisibility = ReleaseNotesVisibility == Visibility.Visible ? Visibility.Collapsed : Visibility.Visible;
         }
 
         private void DoNewsGallery()
