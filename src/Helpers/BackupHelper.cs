@@ -29,20 +29,35 @@ namespace VallaLia.Helpers
                 if (!Directory.Exists(t))
                     Directory.CreateDirectory(t);
 
-                CopyAll(ClassicUOHelper.GetInstallDir() + "\\Data", t + "\\ClassicUO\\Data");
-                CopyAll(VallaLiaHelper.GetInstallDir() + "\\Desktop", t + "\\Desktop");
-                CopyAll(VallaLiaHelper.GetInstallDir() + "\\Razor\\CUO\\Macros", t + "\\Razor\\CUO\\Macros");
-                CopyAll(VallaLiaHelper.GetInstallDir() + "\\Razor\\CUO\\Profiles", t + "\\Razor\\CUO\\Profiles");
-                CopyAll(VallaLiaHelper.GetInstallDir() + "\\Razor\\CUO\\Scripts", t + "\\Razor\\CUO\\Scripts");
-
-                CopyAll(VallaLiaHelper.GetInstallDir() + "\\Razor\\CUO\\Macros", t + "\\Razor\\OSI\\Macros");
-                CopyAll(VallaLiaHelper.GetInstallDir() + "\\Razor\\CUO\\Profiles", t + "\\Razor\\OSI\\Profiles");
+                foreach (var profileFolder in ProfileFolders())
+                    CopyAll(profileFolder.Key, t + profileFolder.Value);
             }
         }
 
+        /// <summary>
+        /// The profile folders of the install folder, each with its place inside a backup
+        /// </summary>
+        private static Dictionary<string, string> ProfileFolders()
+        {
+            return new Dictionary<string, string>
+            {
+                { ClassicUOHelper.GetInstallDir() + "\\Data", "\\ClassicUO\\Data" },
+                { VallaLiaHelper.GetInstallDir() + "\\Desktop", "\\Desktop" },
+                { VallaLiaHelper.GetInstallDir() + "\\Razor\\CUO\\Macros", "\\Razor\\CUO\\Macros" },
+                { VallaLiaHelper.GetInstallDir() + "\\Razor\\CUO\\Profiles", "\\Razor\\CUO\\Profiles" },
+                { VallaLiaHelper.GetInstallDir() + "\\Razor\\CUO\\Scripts", "\\Razor\\CUO\\Scripts" },
+                { RazorHelper.GetInstallDir() + "\\Macros", "\\Razor\\OSI\\Macros" },
+                { RazorHelper.GetInstallDir() + "\\Profiles", "\\Razor\\OSI\\Profiles" }
+            };
+        }
 
+        /// <summary>
+        /// Copies the profile folders of the backup in folder back into the install folder
+        /// </summary>
         public static void ProcessRestore(string folder)
         {
+            foreach (var profileFolder in ProfileFolders())
+                CopyAll(folder + profileFolder.Value, profileFolder.Key);
         }
 
 
@@ -71,8 +86,8 @@ namespace VallaLia.Helpers
 
         private static void CreateAllDirectories(string source, string destination)
         {
-            // Now Create all of the directories
-            foreach (var dirPath in Directory.GetDirectories(source, "*", SearchOption.AllDirectories))
+            // Now Create all of the directories, the destination itself too
+            foreach (var dirPath in Directory.GetDirectories(source, "*", SearchOption.AllDirectories).Append(source))
             {
                 Directory.CreateDirectory(dirPath.Replace(source, destination));
             }

@@ -1024,6 +1024,8 @@ namespace VallaLia.ViewModel
         {
             ProgressBarIndeterminateVisibility = Visibility.Collapsed;
             AddToStatus("Backup complete");
+
+            RefreshBackupList();
         }
 
         private void PerformBackup(object sender, DoWorkEventArgs e)
@@ -1039,22 +1041,46 @@ namespace VallaLia.ViewModel
             ProgressBarIndeterminateVisibility = Visibility.Visible;
             
             BackupHelper.ProcessBackup(CreateFullZipBackup);
-
-            RefreshBackupList();
         }
 
         private void DoProcessRestore()
         {
+            //Create worker
+            var worker = new BackgroundWorker();
+            worker.DoWork += PerformRestore;
+            worker.RunWorkerCompleted += PerformRestoreCompleted;
+            worker.RunWorkerAsync();
+        }
+
+        private void PerformRestoreCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            ProgressBarIndeterminateVisibility = Visibility.Collapsed;
+            AddToStatus(e.Error == null ? "Restore complete" : "Restore failed: " + e.Error.Message);
+        }
+
+        private void PerformRestore(object sender, DoWorkEventArgs e)
+        {
+            AddToStatus("Restoring backup, please wait.. ", false, true);
+            ProgressBarIndeterminateVisibility = Visibility.Visible;
+
+            BackupHelper.ProcessRestore(SelectedBackupFolder());
+        }
+
+        /// <summary>
+        /// Folder of the backup selected in BackupList, whose entries start with the folder name
+        /// </summary>
+        private string SelectedBackupFolder()
+        {
+            var backup = BackupList[BackupIndex].Split(' ')[0];
+
+            return Path.Combine(VallaLiaHelper.GetBackupDir(), backup);
         }
 
         private void DoOpenBackupFolder()
         {
             try
             {
-                var backup = BackupList[BackupIndex].Split(' ')[0];
-
-                var path = Path.Combine(VallaLiaHelper.GetBackupDir(), backup);
-                Process.Start(path);
+                Process.Start(SelectedBackupFolder());
             }
             catch (Exception ex)
             {
