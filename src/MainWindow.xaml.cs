@@ -20,12 +20,12 @@ public partial class MainWindow : MetroWindow
     public MainWindow()
     {
         InitializeComponent();
+        LauncherStatusText.TextChanged += (s, e) => ScrollToEnd();
         // Setting IsChecked below raises the Checked handlers wired in XAML. Checking
         // DisableMusicCheckbox stops playback, saves the setting again and disables
         // ContinuousMusic. Setting it false raises nothing, because an unchecked box doesn't
         // change.
         DataContext = new MainViewModel(DialogCoordinator.Instance);
-        LauncherStatusText.TextChanged += (s, e) => ScrollToEnd();
 
         try
         {
