@@ -1838,21 +1838,8 @@ namespace VallaLia.ViewModel
                     CurrentSizeString = "Current: " + FileManagementHelper.GetSizeString(totalBytesDownloaded) + " of " + FileManagementHelper.GetSizeString(totalFileSize) + "\nTotal: " + CurrentTotalDownloadedString;
                 };
 
-                var syncObject = new object();
-                client.ProgressCompleted += (size, downloaded) =>
-                {
-                    lock (syncObject)
-                    {
-                        //When file download complete, pulse lock
-                        System.Threading.Monitor.Pulse(syncObject);
-                    }
-                };
-
-                lock (syncObject)
-                {
-                    client.StartDownload();
-                    System.Threading.Monitor.Wait(syncObject);
-                }
+                //Wait for the download; a failed one throws here, for the caller to report
+                client.StartDownload().GetAwaiter().GetResult();
             }
         }
 

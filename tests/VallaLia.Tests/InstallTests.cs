@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using VallaLia.Helpers;
@@ -61,7 +62,7 @@ namespace VallaLia.Tests
         }
 
         [Fact]
-        public async Task DownloadWritesTheServedFileAndReportsItsSize()
+        public async Task DownloadWritesTheServedFileAndReportsItsSizeOrThrows()
         {
             var content = Enumerable.Range(0, 100000).Select(i => (byte)i).ToArray();
             var destination = Path.Combine(TestEnvironment.NewFolder(), "client.zip");
@@ -72,6 +73,10 @@ namespace VallaLia.Tests
             {
                 client.ProgressCompleted += (size, downloaded) => (reportedSize, reportedDownloaded) = (size, downloaded);
                 await client.StartDownload();
+
+                // A missing file fails the download, so the installer can report it.
+                using (var missing = new HttpClientHelper(server.Url + "client/missing.zip", destination + ".missing"))
+                    await Assert.ThrowsAsync<HttpRequestException>(() => missing.StartDownload());
             }
 
             Assert.Equal(content, File.ReadAllBytes(destination));
