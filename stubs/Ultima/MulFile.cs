@@ -29,8 +29,7 @@ namespace Ultima
 
         private readonly string _idxName;
         private readonly string _mulName;
-        private readonly Dictionary<int, Entry> _replacedEntries = new Dictionary<int, Entry>();
-        private readonly Dictionary<int, byte[]> _replacedData = new Dictionary<int, byte[]>();
+        private readonly Dictionary<int, (byte[] Data, int Extra)> _replaced = new Dictionary<int, (byte[] Data, int Extra)>();
         private string _sourcePath;
         private Entry[] _entries = new Entry[0];
 
@@ -43,8 +42,7 @@ namespace Ultima
         internal void Reload()
         {
             _sourcePath = Files.MulPath;
-            _replacedEntries.Clear();
-            _replacedData.Clear();
+            _replaced.Clear();
 
             var idx = File.ReadAllBytes(Path.Combine(_sourcePath, _idxName));
             _entries = new Entry[idx.Length / 12];
@@ -69,8 +67,7 @@ namespace Ultima
 
         internal void Replace(int index, byte[] data, int extra)
         {
-            _replacedEntries[index] = new Entry { Length = data.Length, Extra = extra };
-            _replacedData[index] = data;
+            _replaced[index] = (data, extra);
         }
 
         /// <summary>
@@ -80,7 +77,7 @@ namespace Ultima
         internal void Save(string path)
         {
             var count = _entries.Length;
-            foreach (var index in _replacedEntries.Keys)
+            foreach (var index in _replaced.Keys)
             {
                 count = System.Math.Max(count, index + 1);
             }
@@ -93,10 +90,11 @@ namespace Ultima
                 {
                     var entry = i < _entries.Length ? _entries[i] : new Entry { Offset = -1, Length = -1, Extra = -1 };
                     byte[] data = null;
-                    if (_replacedEntries.TryGetValue(i, out var replaced))
+                    if (_replaced.TryGetValue(i, out var replaced))
                     {
-                        entry = replaced;
-                        data = _replacedData[i];
+                        data = replaced.Data;
+                        entry.Length = data.Length;
+                        entry.Extra = replaced.Extra;
                     }
                     else if (entry.Offset >= 0 && entry.Length > 0)
                     {
