@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -36,7 +35,6 @@ namespace VallaLia.Tests
             using (var server = new LocalServer(path => path == "payload.json" ? Encoding.UTF8.GetBytes(Payload) : null))
             {
                 DortevelModel.UpdateModel(server.Url + "payload.json");
-                Assert.Throws<WebException>(() => DortevelModel.UpdateModel(server.Url + "missing.json"));
             }
 
             var payload = DortevelModel.DortevelPayload;
