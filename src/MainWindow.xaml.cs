@@ -72,7 +72,7 @@ public partial class MainWindow : MetroWindow
         {
             var random = new Random();
             var musicFiles = Directory.GetFiles(VallaLiaHelper.GetMusicDir(), "*.mp3");
-            MediaPlayer.Source = new Uri(musicFiles[random.Next(musicFiles.Length)], UriKind.Relative);
+            MediaPlayer.Source = new Uri(musicFiles[random.Next(musicFiles.Length)], UriKind.Absolute);
         }
         else
         {

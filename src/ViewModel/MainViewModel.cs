@@ -222,10 +222,10 @@ namespace VallaLia.ViewModel
             _dialogCoordinator = dialogCoordinator;
 
             //Urls, settings, options, etc.
-            DORTEVELResourceUrls = new List<string>() { "http://www.shard-host.example/downloads/launcher/client", "https://files.shard-host.example/client", "https://cdn.shard-host.example/client" };
+            DORTEVELResourceUrls = new List<string>() { "https://www.shard-host.example/downloads/launcher/client", "https://files.shard-host.example/client", "https://cdn.shard-host.example/client" };
             DORTEVELUpdateUrls = new List<string>()
             {
-                "http://www.shard-host.example/downloads/launcher/payload.json", "https://files.shard-host.example/payload.json"
+                "https://www.shard-host.example/downloads/launcher/payload.json", "https://files.shard-host.example/payload.json"
             };
 
             ProgressBarIndeterminateVisibility = Visibility.Collapsed;
