@@ -170,7 +170,7 @@ public partial class MainWindow : MetroWindow
                     IoloBottomLine.Content = string.Empty;
                     break;
                 case "spli" or "shar":
-                    IoloTopLine.Content = "Iolo gathers up everyone's gold and hands it to you.";
+                    IoloTopLine.Content = "Iolo splits the gold evenly among everyone.";
                     IoloBottomLine.Content = string.Empty;
                     break;
                 case "hut" or "home" or "smit" or "clue":

@@ -45,7 +45,7 @@ namespace VallaLia.Helpers
                     return;
                 }
                 
-                var process = new Process()
+                using var process = new Process()
                 {
                     StartInfo =
                     {

@@ -1137,10 +1137,10 @@ namespace VallaLia.ViewModel
             foreach (var gumpFile in gumpFiles)
             {
                 //Load bitmap
-                var newInpiredBitmap = new System.Drawing.Bitmap(gumpFile);
+                using var loadedBitmap = new System.Drawing.Bitmap(gumpFile);
 
                 //Convert to 32bit
-                newInpiredBitmap = Utils.ConvertBmp(newInpiredBitmap);
+                var newInpiredBitmap = Utils.ConvertBmp(loadedBitmap);
 
                 //Get Index from filename
                 var index = Convert.ToInt32(Path.GetFileNameWithoutExtension(gumpFile), 16);
@@ -1910,10 +1910,11 @@ namespace VallaLia.ViewModel
                 {
                     DortevelModel.UpdateModel(SelectedRelease == 1 ? url.Replace("payload.json", "payload-beta.json") : url);
                 }
-                catch
+                catch (Exception backupEx)
                 {
-                    LogHelper.LogError(ex);
+                    LogHelper.LogError(backupEx);
                     AddToStatus("Unable to pull from backup, is your connection down?");
+                    throw;
                 }
             }
         }
