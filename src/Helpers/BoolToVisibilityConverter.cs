@@ -22,9 +22,8 @@ namespace VallaLia.Helpers
                 return Visibility.Collapsed;
             }
 
-            if (value is bool)
+            if (value is bool originalValue)
             {
-                var originalValue = (bool)value;
                 // If the false/true value of the control binded value is false, collapse it. Otherwise make it visible
                 return originalValue ? Visibility.Visible : Visibility.Collapsed;
             }

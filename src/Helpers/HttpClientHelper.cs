@@ -86,14 +86,14 @@ namespace VallaLia.Helpers
             if (totalDownloadSize > 0)
                 progressPercentage = Math.Round((double)totalBytesRead / totalDownloadSize * 100, 2);
 
-            ProgressChanged((long)totalDownloadSize, (long)totalBytesRead, progressPercentage);
+            ProgressChanged(totalDownloadSize, totalBytesRead, progressPercentage);
         }
 
         private void TriggerProgressCompleted(long totalDownloadSize, long totalBytesRead)
         {
             if (ProgressCompleted == null)
                 return;
-            ProgressCompleted((long)totalDownloadSize, (long)totalBytesRead);
+            ProgressCompleted(totalDownloadSize, totalBytesRead);
         }
      
 
