@@ -44,32 +44,32 @@ namespace VallaLia.Helpers
 
         public static string GetSizeString(long length)
         {
-            long b = 1024,
-                kb = b * 1024,
+            long kb = 1024,
                 mb = kb * 1024,
-                gb = mb * 1024;
+                gb = mb * 1024,
+                tb = gb * 1024;
 
             var value = (double)length;
             var suffix = "B";
 
-            if (length >= gb)
+            if (length >= tb)
+            {
+                value = Math.Round((double)length / tb, 2);
+                suffix = "TB";
+            }
+            else if (length >= gb)
             {
                 value = Math.Round((double)length / gb, 2);
-                suffix = "TB";
+                suffix = "GB";
             }
             else if (length >= mb)
             {
                 value = Math.Round((double)length / mb, 2);
-                suffix = "GB";
+                suffix = "MB";
             }
             else if (length >= kb)
             {
                 value = Math.Round((double)length / kb, 2);
-                suffix = "MB";
-            }
-            else if (length >= b)
-            {
-                value = Math.Round((double)length / b, 2);
                 suffix = "KB";
             }
 
