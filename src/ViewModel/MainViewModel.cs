@@ -71,7 +71,7 @@ namespace VallaLia.ViewModel
         public RelayCommand EnableMaps { get; set; }
 
         //UO Options
-        private bool _useClassicUO { get; set; }
+        private bool _useClassicUO;
 
         public bool UseClassicUO
         {
@@ -83,7 +83,7 @@ namespace VallaLia.ViewModel
             }
         }
 
-        private bool _useOSI { get; set; }
+        private bool _useOSI;
 
         public bool UseOSI
         {
@@ -95,7 +95,7 @@ namespace VallaLia.ViewModel
             }
         }
 
-        private bool _closeOnEnter { get; set; }
+        private bool _closeOnEnter;
 
         public bool CloseOnEnter
         {
@@ -107,7 +107,7 @@ namespace VallaLia.ViewModel
             }
         }
 
-        private bool _minimizeOnEnter { get; set; }
+        private bool _minimizeOnEnter;
 
         public bool MinimizeOnEnter
         {
@@ -119,7 +119,7 @@ namespace VallaLia.ViewModel
             }
         }
 
-        private bool _nothingOnEnter { get; set; }
+        private bool _nothingOnEnter;
 
         public bool NothingOnEnter
         {
@@ -165,38 +165,38 @@ namespace VallaLia.ViewModel
         public bool GumpTradeWindow { get; set; }
         public bool CreateFullZipBackup { get; set; }
         //Display settings
-        private Visibility tabVisibility { get; set; }
+        private Visibility _tabVisibility;
 
         public Visibility TabVisibility
         {
-            get => tabVisibility;
+            get => _tabVisibility;
             set
             {
-                tabVisibility = value;
+                _tabVisibility = value;
                 RaisePropertyChanged(nameof(TabVisibility));
             }
         }
 
-        private Visibility progressBarIndeterminateVisibility { get; set; }
+        private Visibility _progressBarIndeterminateVisibility;
 
         public Visibility ProgressBarIndeterminateVisibility
         {
-            get => progressBarIndeterminateVisibility;
+            get => _progressBarIndeterminateVisibility;
             set
             {
-                progressBarIndeterminateVisibility = value;
+                _progressBarIndeterminateVisibility = value;
                 RaisePropertyChanged(nameof(ProgressBarIndeterminateVisibility));
             }
         }
 
-        private Visibility releaseNotesVisibility { get; set; }
+        private Visibility _releaseNotesVisibility;
 
         public Visibility ReleaseNotesVisibility
         {
-            get => releaseNotesVisibility;
+            get => _releaseNotesVisibility;
             set
             {
-                releaseNotesVisibility = value;
+                _releaseNotesVisibility = value;
                 RaisePropertyChanged(nameof(ReleaseNotesVisibility));
             }
         }
@@ -204,7 +204,7 @@ namespace VallaLia.ViewModel
 
         //Updating
         public ObservableCollection<DortevelFile> FilesToUpdate { get; set; }
-        private bool _surpressUpdateDialog { get; set; }
+        private bool _surpressUpdateDialog;
 
         #endregion
 
@@ -627,15 +627,15 @@ namespace VallaLia.ViewModel
         /// </summary>
         public bool IsButtonEnabled
         {
-            get => _IsButtonEnabled;
+            get => _isButtonEnabled;
             private set
             {
-                _IsButtonEnabled = value;
+                _isButtonEnabled = value;
                 RaisePropertyChanged(nameof(IsButtonEnabled));
             }
         }
 
-        private bool _IsButtonEnabled;
+        private bool _isButtonEnabled;
 
         /// <summary>
         /// News gallery image urls
