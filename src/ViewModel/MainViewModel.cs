@@ -204,7 +204,7 @@ namespace VallaLia.ViewModel
 
         //Updating
         public ObservableCollection<DortevelFile> FilesToUpdate { get; set; }
-        private bool _surpressUpdateDialog;
+        private bool _suppressUpdateDialog;
 
         #endregion
 
@@ -362,9 +362,9 @@ namespace VallaLia.ViewModel
         private void LoadAccountsList()
         {
             DORTEVELAccounts.Clear();
-            var DortevelAccounts = VallaLiaHelper.GetAccounts();
+            var accounts = VallaLiaHelper.GetAccounts();
 
-            foreach (var item in DortevelAccounts)
+            foreach (var item in accounts)
             {
                 DORTEVELAccounts.Add(item.Username);
             }
@@ -421,7 +421,7 @@ namespace VallaLia.ViewModel
             OpenBackupFolderCommand = new RelayCommand(DoOpenBackupFolder, false);
             AddAccountCommand = new RelayCommand(DoAccountAdd, false);
             RemoveAccountCommand = new RelayCommand(DoAccountRemove, false);
-            ApplyMods = new RelayCommand(DoApplyMaps, false);
+            ApplyMods = new RelayCommand(DoApplyMods, false);
             EnableMaps = new RelayCommand(DoEnableMaps, false);
 
             //Backup
@@ -1119,7 +1119,7 @@ namespace VallaLia.ViewModel
             AddToStatus("Complete. Right-click World Map in ClassicUO and reload the maps.");
         }
 
-        private void DoApplyMaps()
+        private void DoApplyMods()
         {
             //Create worker
             var worker = new BackgroundWorker();
@@ -1132,27 +1132,27 @@ namespace VallaLia.ViewModel
         {
             //Get artwork files to import
             var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "Mods", modFolder);
-            var gumpFiles = Directory.GetFiles(path, "*.bmp");
+            var modFiles = Directory.GetFiles(path, "*.bmp");
 
-            foreach (var gumpFile in gumpFiles)
+            foreach (var modFile in modFiles)
             {
                 //Load bitmap
-                using var loadedBitmap = new System.Drawing.Bitmap(gumpFile);
+                using var loadedBitmap = new System.Drawing.Bitmap(modFile);
 
-                //Convert to 32bit
-                var newInpiredBitmap = Utils.ConvertBmp(loadedBitmap);
+                //Convert to 16bit ARGB1555
+                var convertedBitmap = Utils.ConvertBmp(loadedBitmap);
 
                 //Get Index from filename
-                var index = Convert.ToInt32(Path.GetFileNameWithoutExtension(gumpFile), 16);
+                var index = Convert.ToInt32(Path.GetFileNameWithoutExtension(modFile), 16);
 
                 //Inject while auto-patching dimension
                 if (modFolder.Contains("GUMP_"))
                 {
-                    Gumps.ReplaceGump(index, newInpiredBitmap);
+                    Gumps.ReplaceGump(index, convertedBitmap);
                 }
                 else if (modFolder.Contains("ART_"))
                 {
-                    Art.ReplaceStatic(index, newInpiredBitmap);
+                    Art.ReplaceStatic(index, convertedBitmap);
                 }
             }
         }
@@ -1293,23 +1293,23 @@ namespace VallaLia.ViewModel
                     AddToStatus("- Saving gump, this may take a few moments..");
 
                     //Save temp dir
-                    var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "temp");
+                    var tempFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "temp");
 
-                    if (!Directory.Exists(file))
+                    if (!Directory.Exists(tempFolder))
                     {
-                        Directory.CreateDirectory(file);
+                        Directory.CreateDirectory(tempFolder);
                     }
 
-                    Gumps.Save(file);
+                    Gumps.Save(tempFolder);
 
                     AddToStatus("- Save complete, copying files..");
 
-                    File.Copy(Path.Combine(file, "gumpart.mul"), Path.Combine(VallaLiaHelper.GetInstallDir(), "gumpart.mul"), true);
-                    File.Copy(Path.Combine(file, "gumpidx.mul"), Path.Combine(VallaLiaHelper.GetInstallDir(), "gumpidx.mul"), true);
+                    File.Copy(Path.Combine(tempFolder, "gumpart.mul"), Path.Combine(VallaLiaHelper.GetInstallDir(), "gumpart.mul"), true);
+                    File.Copy(Path.Combine(tempFolder, "gumpidx.mul"), Path.Combine(VallaLiaHelper.GetInstallDir(), "gumpidx.mul"), true);
 
                     //Cleanup
-                    File.Delete(Path.Combine(file, "gumpart.mul"));
-                    File.Delete(Path.Combine(file, "gumpidx.mul"));
+                    File.Delete(Path.Combine(tempFolder, "gumpart.mul"));
+                    File.Delete(Path.Combine(tempFolder, "gumpidx.mul"));
 
                     AddToStatus("Done applying gump mods\n\n");
                 }
@@ -1411,23 +1411,23 @@ namespace VallaLia.ViewModel
                     AddToStatus("- Saving art file, this may take a few moments..");
 
                     //Save temp dir
-                    var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "temp");
+                    var tempFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "temp");
 
-                    if (!Directory.Exists(file))
+                    if (!Directory.Exists(tempFolder))
                     {
-                        Directory.CreateDirectory(file);
+                        Directory.CreateDirectory(tempFolder);
                     }
 
-                    Art.Save(file);
+                    Art.Save(tempFolder);
 
                     AddToStatus("- Save complete, copying files..");
 
-                    File.Copy(Path.Combine(file, "art.mul"), Path.Combine(VallaLiaHelper.GetInstallDir(), "art.mul"), true);
-                    File.Copy(Path.Combine(file, "artidx.mul"), Path.Combine(VallaLiaHelper.GetInstallDir(), "artidx.mul"), true);
+                    File.Copy(Path.Combine(tempFolder, "art.mul"), Path.Combine(VallaLiaHelper.GetInstallDir(), "art.mul"), true);
+                    File.Copy(Path.Combine(tempFolder, "artidx.mul"), Path.Combine(VallaLiaHelper.GetInstallDir(), "artidx.mul"), true);
 
                     //Cleanup
-                    File.Delete(Path.Combine(file, "art.mul"));
-                    File.Delete(Path.Combine(file, "artidx.mul"));
+                    File.Delete(Path.Combine(tempFolder, "art.mul"));
+                    File.Delete(Path.Combine(tempFolder, "artidx.mul"));
 
                     AddToStatus("Done applying art mods\n\n");
                 }
@@ -2010,7 +2010,7 @@ namespace VallaLia.ViewModel
             return () =>
             {
 
-                var loginSetings = new LoginDialogSettings
+                var loginSettings = new LoginDialogSettings
                 {
                     AffirmativeButtonText = "OK",
                     NegativeButtonText = "Cancel",
@@ -2020,7 +2020,7 @@ namespace VallaLia.ViewModel
                     EnablePasswordPreview = true
                 };
 
-                LoginDialogData result = _dialogCoordinator.ShowLoginAsync(this, "Setup New Account", "This feature will optionally auto-populate your account and password when launching ClassicUO.\n\nEnter the name of your account and optionally, if you want the password to auto-populate as well, your password.\n", loginSetings).Result;
+                LoginDialogData result = _dialogCoordinator.ShowLoginAsync(this, "Setup New Account", "This feature will optionally auto-populate your account and password when launching ClassicUO.\n\nEnter the name of your account and optionally, if you want the password to auto-populate as well, your password.\n", loginSettings).Result;
 
                 if (result != null && !string.IsNullOrEmpty(result.Username))
                 {
@@ -2092,14 +2092,14 @@ namespace VallaLia.ViewModel
                     DefaultButtonFocus = MessageDialogResult.Affirmative
                 };
 
-                var result = !_surpressUpdateDialog ? _dialogCoordinator.ShowMessageAsync(this, "Update UO:Renaissance", "An update is available for UO:Renaissance. Would you like to download the updated client files?", MessageDialogStyle.AffirmativeAndNegative, mySettings).Result : MessageDialogResult.Affirmative;
+                var result = !_suppressUpdateDialog ? _dialogCoordinator.ShowMessageAsync(this, "Update UO:Renaissance", "An update is available for UO:Renaissance. Would you like to download the updated client files?", MessageDialogStyle.AffirmativeAndNegative, mySettings).Result : MessageDialogResult.Affirmative;
 
                 //Update
                 if (result == MessageDialogResult.Affirmative)
                 {
                     if (FilesToUpdate == null || FilesToUpdate.Count == 0)
                     {
-                        _surpressUpdateDialog = true;
+                        _suppressUpdateDialog = true;
                         //New client files available, check payload
                         DoInstallUpdate();
                     }
@@ -2118,7 +2118,7 @@ namespace VallaLia.ViewModel
                                 ? "Error: Unable to verify latest DORTEVEL version, can't read uorversion.txt"
                                 : $"You are running the latest version of UO:Renaissance v{VallaLiaHelper.GetDortevelVersion()}", true, true, true);
 
-                        _surpressUpdateDialog = false;
+                        _suppressUpdateDialog = false;
                     }
                 }
                 else
