@@ -294,7 +294,7 @@ public partial class MainWindow : MetroWindow
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Input, new Action(() =>
             {
                 ChatBox.Focus();
-                System.Windows.Input.Keyboard.Focus(ChatBox);
+                Keyboard.Focus(ChatBox);
             }));
         }
     }

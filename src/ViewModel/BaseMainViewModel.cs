@@ -1,5 +1,3 @@
-using VallaLia.ViewModel;
-
 namespace VallaLia.ViewModel;
 
 /// <summary>

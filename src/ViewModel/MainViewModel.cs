@@ -18,7 +18,6 @@ using Microsoft.WindowsAPICodePack.Dialogs;
 using VallaLia.Helpers;
 using VallaLia.Models;
 using Ultima;
-using Size = System.Drawing.Size;
 
 namespace VallaLia.ViewModel
 {
@@ -1650,13 +1649,11 @@ namespace VallaLia.ViewModel
             //Update payload
             UpdatePayload();
 
-            //Update UO files
-            var checkExists = force;
-
             //Init list
             FilesToUpdate = new ObservableCollection<DortevelFile>();
 
-            if (checkExists)
+            //Update UO files
+            if (force)
             {
                 //Check directory structure and make
                 FileManagementHelper.CheckDirectory(DortevelPath);
@@ -2032,7 +2029,7 @@ namespace VallaLia.ViewModel
                         });
 
                     //Refresh account list
-                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                    Application.Current.Dispatcher.Invoke(() =>
                     {
                         LoadAccountsList();
 
