@@ -25,12 +25,12 @@ namespace VallaLia.Helpers
             if (!fullBackup)
             {
 
-                var t = VallaLiaHelper.GetBackupDir() + "\\" + System.Guid.NewGuid().ToString().Substring(0, 8);
-                if (!Directory.Exists(t))
-                    Directory.CreateDirectory(t);
+                var backupFolder = VallaLiaHelper.GetBackupDir() + "\\" + System.Guid.NewGuid().ToString().Substring(0, 8);
+                if (!Directory.Exists(backupFolder))
+                    Directory.CreateDirectory(backupFolder);
 
                 foreach (var profileFolder in ProfileFolders())
-                    CopyAll(profileFolder.Key, t + profileFolder.Value);
+                    CopyAll(profileFolder.Key, backupFolder + profileFolder.Value);
             }
         }
 

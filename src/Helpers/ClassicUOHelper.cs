@@ -36,36 +36,36 @@ namespace VallaLia.Helpers
 
         public static string GetClassicUOArgs(LoginServer server, DortevelAccount account, string forceDriver)
         {
-            var ro = new LaunchArguments();
+            var launchArgs = new LaunchArguments();
 
-            ro.Append("uopath", VallaLiaHelper.GetInstallDir());
-            ro.Append("clientversion", "5.0.8.3");
-            ro.Append("ip", server.Host);
-            ro.Append("port", server.Port.ToString());
+            launchArgs.Append("uopath", VallaLiaHelper.GetInstallDir());
+            launchArgs.Append("clientversion", "5.0.8.3");
+            launchArgs.Append("ip", server.Host);
+            launchArgs.Append("port", server.Port.ToString());
 
             if (!VallaLiaHelper.DisableRazor)
             {
-                ro.Append("plugins", GetRazorFile());
+                launchArgs.Append("plugins", GetRazorFile());
             }
             
-            ro.Append("skipupdate", "True"); // Skip Upadte DORTEVEL will be handled by launcher
-            ro.Append("reconnect", "False");  // Reconnect disabled until server is fixed
-            ro.Append("reconnect_time", "30000"); // Reconnect time 30 seconds
-            ro.Append("login_music", "False");  // During login play music
-            ro.Append("login_music_volume", "0");  // Volume of login music; 0=off
-            ro.Append("username", String.IsNullOrEmpty(account.Username) ? "" : account.Username); // User Account Login String
-            ro.Append("password_enc", String.IsNullOrEmpty(account.EncPassword) ? "" : account.EncPassword); // User Encrypted Password String
-            ro.Append("lastcharactername", ""); // Last Character Name
-            ro.Append("last_server_name", ""); // Default last server
-            ro.Append("saveaccount", "False"); // Save Account to File? No we handle this
-            ro.Append("shard_type", "0"); // 0-UO;1-T-010-a;2-DORTEVEL;3-UO:O:Y
-            ro.Append("force_driver", forceDriver); // 0-Auto;1-DirectX;2-Hardware;3-HardwareWorkstation;4-OpenGL;5-Software;6-NullD3D;10-Force DirectX
-            ro.Append("encryption", "0"); // Not yet implmented
-            ro.Append("use_verdata", "False"); // Use verdata.mul
-            ro.Append("profiler", "False"); // False
-            ro.Append("autologin", "False"); // False
+            launchArgs.Append("skipupdate", "True"); // Skip Upadte DORTEVEL will be handled by launcher
+            launchArgs.Append("reconnect", "False");  // Reconnect disabled until server is fixed
+            launchArgs.Append("reconnect_time", "30000"); // Reconnect time 30 seconds
+            launchArgs.Append("login_music", "False");  // During login play music
+            launchArgs.Append("login_music_volume", "0");  // Volume of login music; 0=off
+            launchArgs.Append("username", String.IsNullOrEmpty(account.Username) ? "" : account.Username); // User Account Login String
+            launchArgs.Append("password_enc", String.IsNullOrEmpty(account.EncPassword) ? "" : account.EncPassword); // User Encrypted Password String
+            launchArgs.Append("lastcharactername", ""); // Last Character Name
+            launchArgs.Append("last_server_name", ""); // Default last server
+            launchArgs.Append("saveaccount", "False"); // Save Account to File? No we handle this
+            launchArgs.Append("shard_type", "0"); // 0-UO;1-T-010-a;2-DORTEVEL;3-UO:O:Y
+            launchArgs.Append("force_driver", forceDriver); // 0-Auto;1-DirectX;2-Hardware;3-HardwareWorkstation;4-OpenGL;5-Software;6-NullD3D;10-Force DirectX
+            launchArgs.Append("encryption", "0"); // Not yet implmented
+            launchArgs.Append("use_verdata", "False"); // Use verdata.mul
+            launchArgs.Append("profiler", "False"); // False
+            launchArgs.Append("autologin", "False"); // False
 
-            return ro.ToString();
+            return launchArgs.ToString();
         }
         public static void RunClassicUO(LoginServer server, string forceDriver)
         {

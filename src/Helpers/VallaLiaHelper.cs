@@ -190,9 +190,9 @@ namespace VallaLia.Helpers
             return _appConfig.ContinuousMusic;
         }
 
-        public static void UpdateDisableMusic(bool music)
+        public static void UpdateDisableMusic(bool disable)
         {
-            _appConfig.DisableMusic = music;
+            _appConfig.DisableMusic = disable;
             SaveConfig();
         }
 
